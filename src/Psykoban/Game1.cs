@@ -87,7 +87,7 @@ namespace Psykoban
                         case '#': walls.Add(tileID); break;
                         case '.': Goals.Add(tileID); break;
                         case '$': boxList.Add(new Box(location, tileID, LevelWidth)); break;
-                        case '*': Goals.Add(tileID); boxList.Add(new Box(location, tileID, LevelWidth)); break;
+                        case '*': Goals.Add(tileID); goto case '$';
                         case '+': Goals.Add(tileID); goto case '@';
                         case '@': player = new Player(location, tileID, new Vector2(LevelWidth, Map.Length), LevelWidth * Map.Length); break;
                     }
