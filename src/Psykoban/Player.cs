@@ -104,8 +104,8 @@ namespace Psykoban
 					// which becomes 350, and it then counts down to 270.
 					if (Angle == -RotAccel)
 						Angle = 360 - RotAccel;
-					else if (Angle == 360 + RotAccel)
-						Angle = RotAccel;
+					else if (Angle == 360)
+						Angle = 0;
 				}
 				else
 				{
